@@ -946,8 +946,8 @@ namespace GALROREN.SketchXML
 
 			// Strip the path from filename
 			// Math.Max keeps the start index valid when filename holds no path,
-			// in which case LastIndexOf('\\') returns -1.
-			string localFilename = filename.Substring(Math.Max(0, filename.LastIndexOf('\\') + 1));
+			// in which case LastIndexOf returns -1.
+			string localFilename = filename.Substring(Math.Max(0, filename.LastIndexOf(Path.DirectorySeparatorChar) + 1));
 			// The title shows the file name without its path. For example, "C:\a\b.xml" becomes
 			// "SketchML - b.xml".
 			this.Text = "SketchML - " + localFilename;

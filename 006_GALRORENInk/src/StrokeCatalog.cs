@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections;
 using System.Threading;
 using Microsoft.Ink;
-using ErrorLogger;
 
 namespace GALROREN.Ink
 {
@@ -23,7 +22,7 @@ namespace GALROREN.Ink
 		/// Key of the extended property that holds a stroke's start time; the value read with it is
 		/// cast to long and used as the base that packet timer ticks are added to.
 		/// </summary>
-		private static readonly Guid strokeStartTimeGuid = new Guid("{3000CC0A-788A-4cd4-9477-F165D164AD3C}");//never changes
+		private static readonly Guid strokeStartTimeGuid = TimedInkPicture.startTimeGuid;//never changes
 		private string m_dataLock = "";
 		private string m_lastEraseStrokeId = "";
 		/// <summary>
@@ -188,7 +187,7 @@ namespace GALROREN.Ink
 					{
 						string pointGlobalId = (string) strokePointIds[i];
 						SketchPoint point = m_sketchPointIndex.getPoint(pointGlobalId);
-						if (point==null) return res;//actually should not have null
+						if (point==null) return false;//actually should not have null
 						res = m_sketchPointIndex.addPoint(strokeGlobalId, pointGlobalId, point);
 						if (res) 
 						{

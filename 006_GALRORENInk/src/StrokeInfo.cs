@@ -3,8 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.Media;
 using Microsoft.Ink;
-using NetworkCommunication;
-using PointConverterCode;
 
 
 namespace GALROREN.Ink
