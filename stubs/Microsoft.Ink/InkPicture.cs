@@ -190,7 +190,6 @@ namespace Microsoft.Ink
         private int m_marginX = 0;
         private int m_marginY = 0;
         private Renderer m_renderer = new Renderer();
-        private Tablet m_tablet = new Tablet();
 
         private bool m_shiftHeld = false;
         private Stroke m_collectedStroke = null;
@@ -275,9 +274,11 @@ namespace Microsoft.Ink
             get { return m_renderer; }
         }
 
+        /// <summary>
+        /// The mouse is the only tablet, so ink always comes from it.
+        /// </summary>
         public void SetSingleTabletIntegratedMode(Tablet tablet)
         {
-            m_tablet = tablet;
         }
 
         protected virtual void OnStroke(InkCollectorStrokeEventArgs e)

@@ -227,7 +227,7 @@ public class SketchTests : IDisposable
     {
         Surface.Answer<SketchPropertiesDialogBox>(dialog =>
         {
-            Assert.Contains("himetric", ((Control)Surface.Get<Label>(dialog, "unitsValueLabel")).Text);
+            Assert.Equal("himetric", Surface.Get<Label>(dialog, "unitsValueLabel").Text);
             Surface.Get<TextBox>(dialog, "usernameTextBox").Text = "ann";
             Surface.Get<TextBox>(dialog, "sketchIdTextBox").Text = "sketch-7";
             Surface.Get<TextBox>(dialog, "domainTextBox").Text = "circuits";
