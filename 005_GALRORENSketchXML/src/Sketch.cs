@@ -917,10 +917,7 @@ namespace GALROREN.SketchXML
 
 		private void exitMenuItem_Click(object sender, System.EventArgs e)
 		{
-			if(saveModifications())
-			{
-				Application.Exit();
-			}
+			Close();
 		}
 
 		private void saveFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)

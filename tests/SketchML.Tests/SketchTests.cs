@@ -303,9 +303,27 @@ public class SketchTests : IDisposable
         Assert.False(sketch.IsDisposed);
         Assert.True(sketch.Visible);
 
-        Surface.Answer<SavePrompt>(prompt => Surface.Click(prompt, DialogResult.No));
-        sketch.Close();
+        // File > Exit answered No asks once, then closes the window.
+        int prompts = 0;
+        Timer answering = new Timer();
+        answering.Interval = 50;
+        answering.Tick += delegate
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form is SavePrompt && form.Visible && form.DialogResult == DialogResult.None)
+                {
+                    prompts++;
+                    Surface.Click(form, DialogResult.No);
+                    return;
+                }
+            }
+        };
+        answering.Start();
+        Surface.Click(sketch, "exitMenuItem_Click");
+        answering.Dispose();
         Assert.True(sketch.IsDisposed);
+        Assert.Equal(1, prompts);
     }
 
     [Fact]
