@@ -305,23 +305,15 @@ public class SketchTests : IDisposable
 
         // File > Exit answered No asks once, then closes the window.
         int prompts = 0;
-        Timer answering = new Timer();
-        answering.Interval = 50;
-        answering.Tick += delegate
+        Action<SavePrompt> no = prompt =>
         {
-            foreach (Form form in Application.OpenForms)
-            {
-                if (form is SavePrompt && form.Visible && form.DialogResult == DialogResult.None)
-                {
-                    prompts++;
-                    Surface.Click(form, DialogResult.No);
-                    return;
-                }
-            }
+            prompts++;
+            Surface.Click(prompt, DialogResult.No);
         };
-        answering.Start();
+        Timer first = Surface.Answer(no), second = Surface.Answer(no);
         Surface.Click(sketch, "exitMenuItem_Click");
-        answering.Dispose();
+        first.Dispose();
+        second.Dispose();
         Assert.True(sketch.IsDisposed);
         Assert.Equal(1, prompts);
     }

@@ -55,9 +55,9 @@ static class Surface
     }
 
     /// <summary>
-    /// Answers the next modal dialog of type T once it shows.
+    /// Answers the next modal dialog of type T once it shows; dispose the timer returned to stop waiting.
     /// </summary>
-    public static void Answer<T>(Action<T> answer) where T : Form
+    public static Timer Answer<T>(Action<T> answer) where T : Form
     {
         Timer timer = new Timer();
         timer.Interval = 50;
@@ -65,7 +65,7 @@ static class Surface
         {
             foreach (Form form in Application.OpenForms)
             {
-                if (form is T && form.Visible)
+                if (form is T && form.Visible && form.DialogResult == DialogResult.None)
                 {
                     timer.Dispose();
                     answer((T)form);
@@ -74,6 +74,7 @@ static class Surface
             }
         };
         timer.Start();
+        return timer;
     }
 
     /// <summary>
