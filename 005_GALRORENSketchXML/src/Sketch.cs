@@ -799,10 +799,9 @@ namespace GALROREN.SketchXML
 				{
 					if(m_filename != null)
 					{
-						// ...and they've opened or saved the file before: overwrite
-						saveFile(m_filename);
-						// continue with the initialize new sketch after the file is saved
-						return true;
+						// ...and they've opened or saved the file before: overwrite, and
+						// continue with the initialize new sketch only if the file is saved
+						return saveFile(m_filename);
 					}
 					else
 					{
@@ -925,16 +924,20 @@ namespace GALROREN.SketchXML
 			// Remember which filename we got for next time
 			m_filename = saveFileDialog.FileName;
 
-			// Do appropriate save
-			saveFile(m_filename);
+			// Do appropriate save; a failed save keeps the dialog open
+			e.Cancel = !saveFile(m_filename);
 		}
 
-		private void saveFile(string filename)
+		private bool saveFile(string filename)
 		{
 			// The comparison is case-sensitive: a name ending in ".GIF" is saved as XML.
 			if(filename.EndsWith(".gif"))
 			{
-				SaveDrawingToGif(filename);
+				// A GIF that could not be written leaves the title and Save as they were
+				if(!SaveDrawingToGif(filename))
+				{
+					return false;
+				}
 			}
 			else
 			{
@@ -950,6 +953,7 @@ namespace GALROREN.SketchXML
 			this.Text = "SketchML - " + localFilename;
 			// A filename is now known, so plain saves are possible
 			saveMenuItem.Enabled = true;
+			return true;
 		}
 
 		private void saveAsMenuItem_Click(object sender, System.EventArgs e)

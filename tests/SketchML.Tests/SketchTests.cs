@@ -220,6 +220,18 @@ public class SketchTests : IDisposable
             Assert.Equal(System.Drawing.Imaging.ImageFormat.Gif.Guid, picture.RawFormat.Guid);
         }
         Assert.False(Saver.isModified());
+
+        // A GIF that cannot be written keeps the file dialog open, and the prompt's Yes keeps the sketch
+        Surface.Drag(Picture, false, Surface.Line(20, 80, 120, 80));
+        Surface.Get<SaveFileDialog>(sketch, "saveFileDialog").FileName = Path.Combine(folder, "gone", "ink.gif");
+        CancelEventArgs fileOk = new CancelEventArgs();
+        Surface.Call(sketch, "saveFileDialog1_FileOk", null, fileOk);
+        Assert.True(fileOk.Cancel);
+        Assert.Equal("SketchML - ink.gif", sketch.Text);
+        Surface.Answer<SavePrompt>(prompt => Surface.Click(prompt, DialogResult.Yes));
+        Surface.Click(sketch, "clearSketchMenuItem_Click");
+        Assert.Equal(2, VisibleStrokes());
+        Assert.True(Saver.isModified());
     }
 
     [Fact]
