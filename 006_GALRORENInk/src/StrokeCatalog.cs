@@ -753,7 +753,8 @@ namespace GALROREN.Ink
 					if (ptGid == "") 
 					{
 						ptGid = generateNewGid();
-						if (oldStrokeInfo.hasPressureData())
+						// A stroke with no known parent sends its points without pressure.
+						if (oldStrokeInfo != null && oldStrokeInfo.hasPressureData())
 						{
 							pressure = s.getPacketValuesByProperty(PacketProperty.NormalPressure, i)[0];
 							m_dataSender.processNewPoint(newStrokeGid, ptGid, xvals[i], yvals[i], timeStamps[i], pressure);

@@ -112,7 +112,7 @@ namespace GALROREN.Ink
         public StrokeInfo(StrokeInkType strokeType, string strokeGid, 
             DrawingAttributes baseAttributes, Color c, float width, 
             float height, string penTip, string raster) : 
-            this(strokeType, strokeGid, baseAttributes)
+            this(strokeType, strokeGid, baseAttributes.Clone())
         {
             m_drawingAttributes.Color = c;
             // Ink transparency is the inverse of alpha. Alpha 255 gives 0 (opaque), and alpha 128
@@ -280,7 +280,7 @@ namespace GALROREN.Ink
                     // type, so the stroke can be matched back later.
                     inkStroke.ExtendedProperties.Add(stroke_id, m_strokeGid);
 
-                    inkStroke.ExtendedProperties.Add(inkDeletedGuid, false);
+                    inkStroke.ExtendedProperties.Add(inkDeletedGuid, m_isDeletedStroke);
 
                     if (isErase())
                     {

@@ -72,8 +72,14 @@ public class RuleTests
     }
 
     [Fact]
-    public void StrokeInfo_EraseStrokeIsDrawnWhite()
+    public void StrokeInfo_KeepsItsOwnAttributesAndDrawsAnEraseStrokeWhite()
     {
+        DrawingAttributes shared = new DrawingAttributes();
+        StrokeInfo red = new StrokeInfo(StrokeInfo.StrokeInkType.Ink, "r", shared, Color.Red, 53, 1, "Ball", "CopyPen");
+        new StrokeInfo(StrokeInfo.StrokeInkType.Ink, "b", shared, Color.Blue, 400, 1, "Rectangle", "MaskPen");
+        Assert.Equal(Color.Red.ToArgb(), red.getDrawingAttributes().Color.ToArgb());
+        Assert.Equal(53, red.getDrawingAttributes().Width);
+
         StrokeInfo info = new StrokeInfo(StrokeInfo.StrokeInkType.EraseInk, "e", new DrawingAttributes(), Color.Red, 40, 1, "Rectangle", "MaskPen");
         info.updateStrokeData(new SketchPoint(10, 20, 1000));
         info.createNewStroke(new NetworkTimedInkPicture());
@@ -101,6 +107,20 @@ public class RuleTests
         Assert.StartsWith("<shape type=\"Erase\"", lines[0]);
         Assert.DoesNotContain(lines, line => line.Contains("subStrokeOf"));
         Assert.Contains(lines, line => line.StartsWith("<edit type=\"Erase\"") && line.Contains("<arg type=\"Stroke\">" + id + "</arg>"));
+    }
+
+    [Fact]
+    public void StrokeCatalog_AStrokeDrawnBeforeTheCatalogWasSetIsSentWithItsPoints()
+    {
+        InkTests.StreamedPicture streamed = new InkTests.StreamedPicture();
+        streamed.Picture.setStrokeCatalog(null);
+        Surface.Drag(streamed.Picture, false, Surface.Line(10, 10, 50, 10));
+        streamed.Picture.setStrokeCatalog(streamed.Catalog);
+
+        Assert.True(streamed.Catalog.update(streamed.Picture));
+        string[] lines = streamed.Lines();
+        Assert.Equal(5, lines.Count(line => line.StartsWith("<point ")));
+        Assert.Equal(5, lines.Single(line => line.StartsWith("<shape ")).Split(new[] { "<arg type=\"Point\">" }, StringSplitOptions.None).Length - 1);
     }
 
     [Fact]
