@@ -63,20 +63,20 @@ namespace GALROREN.Ink
         return false;
       }
 
-      // Erased strokes are made fully transparent and merged into the saved ink, so they persist
-      // without being drawn. This changes the live Ink, so every call adds the erased strokes to
-      // it again.
+      // Erased strokes are made fully transparent and merged into a copy of the ink that is
+      // saved, so they persist without being drawn and the live Ink stays as it is.
+      Microsoft.Ink.Ink inkToSave = this.Ink.Clone();
       if (this.m_erasedInk.Strokes.Count > 0)
       {
         DrawingAttributes attrs = new DrawingAttributes();
 
         attrs.Transparency = 255;
         this.m_erasedInk.Strokes.ModifyDrawingAttributes(attrs);
-        this.Ink.AddStrokesAtRectangle(this.m_erasedInk.Strokes, this.m_erasedInk.Strokes.GetBoundingBox());
+        inkToSave.AddStrokesAtRectangle(this.m_erasedInk.Strokes, this.m_erasedInk.Strokes.GetBoundingBox());
       }
 
       // Save and write to the stream
-      byte[] savedInk = this.Ink.Save(format, CompressionMode.Maximum);
+      byte[] savedInk = inkToSave.Save(format, CompressionMode.Maximum);
       theStream.Write(savedInk, 0, savedInk.Length);
 
       return true;

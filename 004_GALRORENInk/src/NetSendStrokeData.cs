@@ -5,6 +5,7 @@ using Microsoft.Ink;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Security;
 
 
 namespace GALROREN.Ink
@@ -20,7 +21,8 @@ namespace GALROREN.Ink
 		{
 			m_sketchWriter = sketchWriter;
 			m_userId = userId;
-			m_username = username;
+			// Kept escaped, since the username is only written into attribute values
+			m_username = SecurityElement.Escape(username);
 		}
 
 		/*
@@ -29,7 +31,7 @@ namespace GALROREN.Ink
 		 */
 		public override void setUsername(string newUsername)
 		{
-			m_username = newUsername;
+			m_username = SecurityElement.Escape(newUsername);
 		}
 
 
@@ -129,8 +131,8 @@ namespace GALROREN.Ink
 		 */
 		public override void processStrokeErase(String msgId, String strokeId, String triggerId, long eraseTime)
 		{
-			// Ids, author and trigger are concatenated without escaping, so markup characters in
-			// them pass straight into the message.
+			// Ids and trigger are concatenated without escaping, so markup characters in them pass
+			// straight into the message.
 			string postMessage = "<edit type=\"Erase\" id=\"" + msgId + "\" ";
 			postMessage += "author=\"" + m_username + "\" time=\"" + eraseTime + "\">";
 			postMessage += "<trigger type=\"EraseStroke\">";

@@ -271,31 +271,36 @@ namespace  GALROREN.Ink
                 }
                 // Send information about the stroke
                 // Send UrgentPacket(client id, packet, stroke id)
-				int x = (int) e.PacketData[m_xIndex];
-				int y = (int) e.PacketData[m_yIndex];
-				int time = (int) e.PacketData[m_timeIndex];
-                // The raw TimerTick value is turned into the catalog's time base before it is
-                // stored in the point.
-                long lTime = StrokeTimer.convertSampleTime(time);
+                // Packet data holds PacketCount packets of PacketSize values each, one after another.
+                for (int i = 0; i < e.PacketCount; i++)
+                {
+                    int packetStart = i * e.Stroke.PacketSize;
+                    int x = (int) e.PacketData[packetStart + m_xIndex];
+                    int y = (int) e.PacketData[packetStart + m_yIndex];
+                    int time = (int) e.PacketData[packetStart + m_timeIndex];
+                    // The raw TimerTick value is turned into the catalog's time base before it is
+                    // stored in the point.
+                    long lTime = StrokeTimer.convertSampleTime(time);
 
-				// Create a sketch point with or without pressure info.
-                SketchPoint p;
-                // A point gets pressure only when the packets carry it; otherwise it uses the
-                // constructor that leaves pressure at -1.
-                if (m_hasPressureData)
-                {
-                    int pressure = (int) e.PacketData[m_pressureIndex];
-                    p = new SketchPoint(x, y, pressure, lTime);
-                }
-                else
-                {
-                    p = new SketchPoint(x, y, lTime);
-                }
+                    // Create a sketch point with or without pressure info.
+                    SketchPoint p;
+                    // A point gets pressure only when the packets carry it; otherwise it uses the
+                    // constructor that leaves pressure at -1.
+                    if (m_hasPressureData)
+                    {
+                        int pressure = (int) e.PacketData[packetStart + m_pressureIndex];
+                        p = new SketchPoint(x, y, pressure, lTime);
+                    }
+                    else
+                    {
+                        p = new SketchPoint(x, y, lTime);
+                    }
 
-                bool sent = false;
-                if (m_strokeCatalog != null)
-                {
-                    sent = m_strokeCatalog.addLocalPoint(strokeId, p);
+                    bool sent = false;
+                    if (m_strokeCatalog != null)
+                    {
+                        sent = m_strokeCatalog.addLocalPoint(strokeId, p);
+                    }
                 }
             }
 			catch(Exception)

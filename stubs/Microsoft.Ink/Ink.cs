@@ -73,6 +73,19 @@ namespace Microsoft.Ink
         }
 
         /// <summary>
+        /// A new Ink holding copies of all the strokes.
+        /// </summary>
+        public Ink Clone()
+        {
+            Ink copy = new Ink();
+            foreach (Stroke stroke in Strokes)
+            {
+                copy.AddCopy(stroke, stroke.PacketData);
+            }
+            return copy;
+        }
+
+        /// <summary>
         /// Adds copies of the strokes, moved and scaled so that together they fill the rectangle.
         /// </summary>
         public void AddStrokesAtRectangle(Strokes strokes, Rectangle destinationRectangle)

@@ -2,8 +2,10 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using GALROREN.Ink;
 using Microsoft.Ink;
 using Xunit;
@@ -20,13 +22,15 @@ public class InkTests
     {
         public readonly NetworkTimedInkPicture Picture = new NetworkTimedInkPicture();
         public readonly StrokeCatalog Catalog;
+        public readonly NetSendStrokeData Sender;
         readonly MemoryStream stream = new MemoryStream();
         readonly StreamWriter writer;
 
         public StreamedPicture()
         {
             writer = new StreamWriter(stream);
-            Catalog = new StrokeCatalog(new NetSendStrokeData(writer, "user-1", "ann"));
+            Sender = new NetSendStrokeData(writer, "user-1", "ann");
+            Catalog = new StrokeCatalog(Sender);
             Picture.setStrokeCatalog(Catalog);
             Picture.PixelErase = true;
         }
@@ -42,16 +46,33 @@ public class InkTests
     public void NetSendStrokeData_WritesEachStrokeEventAsALine()
     {
         StreamedPicture streamed = new StreamedPicture();
+        streamed.Sender.setUsername("<ann \"b\">");
         Surface.Drag(streamed.Picture, false, Surface.Line(10, 10, 50, 10));
 
         string[] lines = streamed.Lines();
         Assert.StartsWith("<shape type=\"Stroke\" id=", lines[0]);
-        Assert.Equal(5, lines.Count(line => line.StartsWith("<point ") && line.Contains("author=\"ann\"")));
+        Assert.Equal(5, lines.Count(line => line.StartsWith("<point ") && Parse(line).GetAttribute("author") == "<ann \"b\">"));
         Assert.StartsWith("<strokeEnd ", lines.Last());
         Assert.Equal(7, lines.Length);
 
+        // One packets event can carry several packets: each is a point
+        int size = streamed.Picture.DesiredPacketDescription.Length;
+        int x = Array.IndexOf(streamed.Picture.DesiredPacketDescription, PacketProperty.X);
+        int[] packets = new int[2 * size];
+        packets[x] = 1000;
+        packets[size + x] = 2000;
+        Surface.Call(streamed.Picture, "OnNewPackets", Activator.CreateInstance(typeof(InkCollectorNewPacketsEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { null, streamed.Picture.Ink.Strokes[0], 2, packets }, null));
+        Assert.Equal(7, streamed.Lines().Count(line => line.StartsWith("<point ")));
+
         streamed.Catalog.stopSketch();
         Assert.Equal("<sketchToken/>", streamed.Lines().Last());
+    }
+
+    static XmlElement Parse(string line)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(line);
+        return doc.DocumentElement;
     }
 
     static TimedInkPicture ErasingPicture()
@@ -72,8 +93,11 @@ public class InkTests
         Surface.Drag(source, true, Surface.Line(60, 0, 60, 40));
         Assert.Equal(1, source.Ink.Strokes.Count);
 
+        // Saving again neither puts the erased strokes back into the live ink nor saves them twice
+        Assert.True(source.WriteInk(new MemoryStream(), PersistenceFormat.Gif));
         MemoryStream saved = new MemoryStream();
         Assert.True(source.WriteInk(saved, PersistenceFormat.Gif));
+        Assert.Equal(1, source.Ink.Strokes.Count);
         Assert.Equal("GIF8", Encoding.ASCII.GetString(saved.ToArray(), 0, 4));
 
         TimedInkPicture loaded = ErasingPicture();
