@@ -64,10 +64,7 @@ namespace Microsoft.Ink
         public Ink ExtractStrokes(Strokes strokes, ExtractFlags extractionFlags)
         {
             Ink extracted = new Ink();
-            foreach (Stroke stroke in strokes)
-            {
-                extracted.AddCopy(stroke, stroke.PacketData);
-            }
+            extracted.AddCopies(strokes);
             DeleteStrokes(strokes);
             return extracted;
         }
@@ -78,10 +75,7 @@ namespace Microsoft.Ink
         public Ink Clone()
         {
             Ink copy = new Ink();
-            foreach (Stroke stroke in Strokes)
-            {
-                copy.AddCopy(stroke, stroke.PacketData);
-            }
+            copy.AddCopies(Strokes);
             return copy;
         }
 
@@ -154,10 +148,7 @@ namespace Microsoft.Ink
             object data = Clipboard.GetData(ClipboardFormat);
             Ink pasted = new Ink();
             pasted.Load((data is MemoryStream) ? ((MemoryStream)data).ToArray() : (byte[])data);
-            foreach (Stroke stroke in pasted.Strokes)
-            {
-                AddCopy(stroke, stroke.PacketData);
-            }
+            AddCopies(pasted.Strokes);
         }
 
         internal Stroke AddStroke(Guid[] packetDescription, int[] packetData, DrawingAttributes drawingAttributes)
@@ -181,6 +172,14 @@ namespace Microsoft.Ink
                 copy.ExtendedProperties.Add(property.Id, property.Data);
             }
             return copy;
+        }
+
+        private void AddCopies(Strokes strokes)
+        {
+            foreach (Stroke stroke in strokes)
+            {
+                AddCopy(stroke, stroke.PacketData);
+            }
         }
 
         internal void DeleteStroke(Stroke stroke)
