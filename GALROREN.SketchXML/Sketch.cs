@@ -581,14 +581,14 @@ namespace GALROREN.SketchXML
 			// 
 			this.aboutMenuItem.Index = 0;
 			this.aboutMenuItem.Text = "About SketchML...";
-			this.aboutMenuItem.Click += new System.EventHandler(this.menuItem2_Click);
+			this.aboutMenuItem.Click += new System.EventHandler(this.aboutMenuItem_Click);
 			// 
 			// saveFileDialog
 			// 
 			this.saveFileDialog.DefaultExt = "xml";
 			this.saveFileDialog.Filter = "XML Ink Files|*.xml|GIF Ink Files|*.gif|All files|*.*";
 			this.saveFileDialog.Title = "Save Sketch as XML file";
-			this.saveFileDialog.FileOk += new System.ComponentModel.CancelEventHandler(this.saveFileDialog1_FileOk);
+			this.saveFileDialog.FileOk += new System.ComponentModel.CancelEventHandler(this.saveFileDialog_FileOk);
 			// 
 			// Sketch
 			// 
@@ -919,7 +919,7 @@ namespace GALROREN.SketchXML
 			Close();
 		}
 
-		private void saveFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
+		private void saveFileDialog_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Remember which filename we got for next time
 			m_filename = saveFileDialog.FileName;
@@ -977,7 +977,7 @@ namespace GALROREN.SketchXML
 			}
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void aboutMenuItem_Click(object sender, System.EventArgs e)
 		{
 			AboutBox box = new AboutBox();
 

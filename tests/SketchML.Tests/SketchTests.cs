@@ -186,7 +186,7 @@ public class SketchTests : IDisposable
         string path = Path.Combine(folder, "mine.xml");
         Surface.Drag(Picture, false, Surface.Line(20, 40, 60, 40));
         Surface.Get<SaveFileDialog>(sketch, "saveFileDialog").FileName = path;
-        Surface.Call(sketch, "saveFileDialog1_FileOk", null, new CancelEventArgs());
+        Surface.Call(sketch, "saveFileDialog_FileOk", null, new CancelEventArgs());
 
         XmlDocument doc = new XmlDocument();
         doc.Load(path);
@@ -225,7 +225,7 @@ public class SketchTests : IDisposable
         Surface.Drag(Picture, false, Surface.Line(20, 80, 120, 80));
         Surface.Get<SaveFileDialog>(sketch, "saveFileDialog").FileName = Path.Combine(folder, "gone", "ink.gif");
         CancelEventArgs fileOk = new CancelEventArgs();
-        Surface.Call(sketch, "saveFileDialog1_FileOk", null, fileOk);
+        Surface.Call(sketch, "saveFileDialog_FileOk", null, fileOk);
         Assert.True(fileOk.Cancel);
         Assert.Equal("SketchML - ink.gif", sketch.Text);
         Surface.Answer<SavePrompt>(prompt => Surface.Click(prompt, DialogResult.Yes));
@@ -294,7 +294,7 @@ public class SketchTests : IDisposable
     {
         string path = Path.Combine(folder, "kept.xml");
         Surface.Get<SaveFileDialog>(sketch, "saveFileDialog").FileName = path;
-        Surface.Call(sketch, "saveFileDialog1_FileOk", null, new CancelEventArgs());
+        Surface.Call(sketch, "saveFileDialog_FileOk", null, new CancelEventArgs());
         Surface.Drag(Picture, false, Surface.Line(20, 40, 60, 40));
 
         Surface.Answer<SavePrompt>(prompt => Surface.Click(prompt, DialogResult.Yes));
@@ -339,7 +339,7 @@ public class SketchTests : IDisposable
             shown = box.Text.Contains("SketchML");
             Surface.Click(box, DialogResult.OK);
         });
-        Surface.Click(sketch, "menuItem2_Click");
+        Surface.Click(sketch, "aboutMenuItem_Click");
         Assert.True(shown);
     }
 
