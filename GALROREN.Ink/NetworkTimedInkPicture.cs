@@ -191,12 +191,11 @@ namespace  GALROREN.Ink
                 }
                 galrorenStroke.addExtendedProperty(StrokeInfo.inkDeletedGuid, false);
 
-                bool sent = false;
                 if (m_strokeCatalog != null) 
                 {
                     // Handing the stroke to the catalog is optional; without a catalog the stroke
                     // stays local. Any exception here is swallowed so pen input goes on.
-                    sent = m_strokeCatalog.addLocalStroke(galrorenStroke, inkType);
+                    m_strokeCatalog.addLocalStroke(galrorenStroke, inkType);
                 }
 			}
 			catch(Exception)
@@ -275,9 +274,9 @@ namespace  GALROREN.Ink
                 for (int i = 0; i < e.PacketCount; i++)
                 {
                     int packetStart = i * e.Stroke.PacketSize;
-                    int x = (int) e.PacketData[packetStart + m_xIndex];
-                    int y = (int) e.PacketData[packetStart + m_yIndex];
-                    int time = (int) e.PacketData[packetStart + m_timeIndex];
+                    int x = e.PacketData[packetStart + m_xIndex];
+                    int y = e.PacketData[packetStart + m_yIndex];
+                    int time = e.PacketData[packetStart + m_timeIndex];
                     // The raw TimerTick value is turned into the catalog's time base before it is
                     // stored in the point.
                     long lTime = StrokeTimer.convertSampleTime(time);
@@ -288,7 +287,7 @@ namespace  GALROREN.Ink
                     // constructor that leaves pressure at -1.
                     if (m_hasPressureData)
                     {
-                        int pressure = (int) e.PacketData[packetStart + m_pressureIndex];
+                        int pressure = e.PacketData[packetStart + m_pressureIndex];
                         p = new SketchPoint(x, y, pressure, lTime);
                     }
                     else
@@ -296,10 +295,9 @@ namespace  GALROREN.Ink
                         p = new SketchPoint(x, y, lTime);
                     }
 
-                    bool sent = false;
                     if (m_strokeCatalog != null)
                     {
-                        sent = m_strokeCatalog.addLocalPoint(strokeId, p);
+                        m_strokeCatalog.addLocalPoint(strokeId, p);
                     }
                 }
             }
@@ -355,43 +353,32 @@ namespace  GALROREN.Ink
         /// <param name="sp">the received sketch point</param>
         public void newStrokePointReceived(string strokeId, string pointId, SketchPoint sp)
         {
-            bool success = false;
             if (m_strokeCatalog != null)
             {
                 try
                 {
-                    // Exceptions from the catalog are swallowed, so a bad remote point leaves
-                    // success false.
-                    success = m_strokeCatalog.addRemotePoint(strokeId, pointId, sp, this);
+                    // Exceptions from the catalog are swallowed, so a bad remote point is dropped.
+                    m_strokeCatalog.addRemotePoint(strokeId, pointId, sp, this);
                 }
 			    catch(Exception)
 			    {
                 }
             }
-            if (!success) 
-            {
-            }
         }
 
         public void newStrokeReceived(string type, string strokeId, Color c, float width, float height, string penTip, string raster, ArrayList strokePointIds)
         {
-            bool success = false;
             if (m_strokeCatalog != null)
             {
                 StrokeInfo.StrokeInkType strokeInfoType = StrokeInfo.convertType(type);
                 // Remote strokes start from a copy of the current defaults, so building a remote
                 // stroke never changes the local pen.
-                success = m_strokeCatalog.addRemoteStroke(strokeInfoType, strokeId, DefaultDrawingAttributes.Clone(), c, width, height, penTip, raster, strokePointIds, this);
+                m_strokeCatalog.addRemoteStroke(strokeInfoType, strokeId, DefaultDrawingAttributes.Clone(), c, width, height, penTip, raster, strokePointIds, this);
             }
-            if (!success)
-            {
-            }
-
         }
 
         public void eraseStroke(string strokeId)
         {
-            bool success = false;
             if (m_strokeCatalog != null)
             {
                 try
@@ -402,8 +389,7 @@ namespace  GALROREN.Ink
                     // messages do nothing.
                     if (s != null && !s.isDeleted())
                     {
-                        success = m_strokeCatalog.deleteStroke(strokeId);
-                        if (success)
+                        if (m_strokeCatalog.deleteStroke(strokeId))
                         {
                             removeStroke(s);
                             // The stroke is only removed from Ink on the next paint, through
@@ -411,17 +397,11 @@ namespace  GALROREN.Ink
                             Invalidate();
                         }
                     }
-                    else
-                    {
-                    }
                 }
                 catch (Exception exc)
                 {
                     Logger.AddMessage("In eraseStroke, " + exc.ToString());
                 }
-            }
-            if (!success)
-            {
             }
         }
 
@@ -688,7 +668,7 @@ namespace  GALROREN.Ink
         /// <returns>y coordinate</returns>
         public int getY()
         {
-            return m_y;;
+            return m_y;
         }
 
         /// <summary>

@@ -89,15 +89,13 @@ namespace GALROREN.Ink
 		{
 			lock(m_dataLock) 
 			{
-				string strokeId = (String)m_localIdToGlobalIdHt[strokeLocalId];
-				return strokeId;
+				return (String)m_localIdToGlobalIdHt[strokeLocalId];
 			}
 		}
 		
 		private long getStrokeStartTime(GALRORENStroke s)
 		{
-			long startTime = (long) s.getStroke().ExtendedProperties[strokeStartTimeGuid].Data;
-			return startTime;
+			return (long) s.getStroke().ExtendedProperties[strokeStartTimeGuid].Data;
 		}
 
 		/// <summary>
@@ -162,7 +160,7 @@ namespace GALROREN.Ink
 		  //otherwise, the current for loop to add all the packetdata will have to be done in processNewStroke in NETWorkTimedInkPicture
 		  //in order to ensure that the packets will be added only when the stroke is completely retrieved		
 			bool res = addRemoteStrokeData(type, strokeGlobalId, baseAttributes, c, width, height, penTip, raster, strokePointIds);
-            if (res == true)
+            if (res)
             {
                 res = createUpdatedRemoteStroke(strokeGlobalId, timedInk);
             }
@@ -403,8 +401,7 @@ namespace GALROREN.Ink
 
 		private string generateNewGid()
 		{
-			string id = System.Guid.NewGuid().ToString();
-			return id;
+			return System.Guid.NewGuid().ToString();
 		}
 
 		/// <summary>
@@ -545,7 +542,7 @@ namespace GALROREN.Ink
 			aMinusb = (ArrayList) a.Clone();
 			bMinusa = (ArrayList) b.Clone();
 
-			for (int i = 0; i < (int)a.Count; i++)
+			for (int i = 0; i < a.Count; i++)
 			{
 				GALRORENStroke thisPointer = (GALRORENStroke) a[i];
 				bMinusa.Remove(thisPointer);
@@ -556,7 +553,7 @@ namespace GALROREN.Ink
 				}
 			}
 
-			for (int i = 0; i < (int) b.Count; i++)
+			for (int i = 0; i < b.Count; i++)
 			{
 				GALRORENStroke thisPointer = (GALRORENStroke) b[i];
 				aMinusb.Remove(thisPointer);
@@ -578,8 +575,7 @@ namespace GALROREN.Ink
                     ArrayList curStrokes = new ArrayList();
                     foreach (Microsoft.Ink.Stroke s in timedInk.Ink.Strokes)
                     {
-                        GALRORENStroke temp = new GALRORENStroke(s);
-                        curStrokes.Add(temp);
+                        curStrokes.Add(new GALRORENStroke(s));
                     }
 
                     ArrayList allPreviousStrokes = new ArrayList(m_previousStrokes);
@@ -740,7 +736,7 @@ namespace GALROREN.Ink
 				{
 					// Packet ticks are relative to the start, so the times become absolute, e.g.
 					// startTime 5000 and tick 120 give 5120.
-					timeStamps.SetValue(ticks[i] + startTime, i);
+					timeStamps[i] = ticks[i] + startTime;
 				}
 
 				ArrayList ptIds = new ArrayList(xvals.Length);

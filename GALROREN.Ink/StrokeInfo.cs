@@ -26,7 +26,7 @@ namespace GALROREN.Ink
         public readonly static Guid stroke_id = new Guid("ac1f0e63-8916-4363-b668-69f317f3d08c");
         public readonly static Guid inkTypeGuid = new Guid("4649fdde-2834-458c-bee9-0ed243c02c7b");
         public readonly static Guid inkDeletedGuid = new Guid("e0fcc16b-73d1-4cc7-b3ea-cf42b8ec88a1");
-	    private static int PRESSURE_NOT_SUPPORTED = 9 * 2;
+	    private static int PRESSURE_NOT_SUPPORTED = 18;
 
         private string m_parentStrokeGid = "";
         private bool m_hasParentStroke = false;
@@ -117,7 +117,7 @@ namespace GALROREN.Ink
             m_drawingAttributes.Color = c;
             // Ink transparency is the inverse of alpha. Alpha 255 gives 0 (opaque), and alpha 128
             // gives 127.
-            m_drawingAttributes.Transparency = (byte)(255 - (int)c.A);
+            m_drawingAttributes.Transparency = (byte)(255 - c.A);
             m_drawingAttributes.Width = width;
             m_drawingAttributes.Height = height;
 
@@ -260,7 +260,7 @@ namespace GALROREN.Ink
                 {
                     // Every entry in m_data is added as an int, so the list converts to int[] for
                     // CreateStroke.
-                    intData = (int[])m_data.ToArray(Type.GetType("System.Int32"));
+                    intData = (int[])m_data.ToArray(typeof(int));
 
                     myOldStroke = m_currentStroke;
 
@@ -334,9 +334,9 @@ namespace GALROREN.Ink
 
                 ///// DO NOT CHANGE THIS!!!! //////
                 // this order MUST be the same as in the TabletPropertyDescriptionCollection
-                m_data.Add((int) x);
-                m_data.Add((int) y);
-                m_data.Add((int) p);
+                m_data.Add(x);
+                m_data.Add(y);
+                m_data.Add(p);
                 m_data.Add(offset);
 
                 this.setDirtyStatus(true);

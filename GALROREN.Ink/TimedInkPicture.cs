@@ -109,9 +109,8 @@ namespace GALROREN.Ink
         if (stroke.ExtendedProperties.DoesPropertyExist(strokeTypeGuid))
         {
           object obj = stroke.ExtendedProperties[strokeTypeGuid].Data;
-          int value = (int)((StrokeTypes)obj);
 
-          if (value != (int)StrokeTypes.Ink)
+          if ((StrokeTypes)obj != StrokeTypes.Ink)
           {
             deletedStrokes.Add(stroke);
           }

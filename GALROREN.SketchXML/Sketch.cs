@@ -761,8 +761,7 @@ namespace GALROREN.SketchXML
 		{
 			if (m_strokeCatalog != null)
 			{
-				bool rv = m_strokeCatalog.update(timedInkPicture);
-				if(rv)
+				if(m_strokeCatalog.update(timedInkPicture))
 					timedInkPicture.Invalidate();
 			}
 		}
