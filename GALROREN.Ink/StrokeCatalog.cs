@@ -394,8 +394,8 @@ namespace GALROREN.Ink
 		{
 			if (strokeGlobalId!=null && strokeGlobalId!="" )
 			{
-				string deleteStrokeId = generateNewGid();
-				m_dataSender.processStrokeEnd(deleteStrokeId, strokeGlobalId);
+				string endStrokeId = generateNewGid();
+				m_dataSender.processStrokeEnd(endStrokeId, strokeGlobalId);
 			}
 		}
 
@@ -544,19 +544,19 @@ namespace GALROREN.Ink
 
 			for (int i = 0; i < a.Count; i++)
 			{
-				GALRORENStroke thisPointer = (GALRORENStroke) a[i];
-				bMinusa.Remove(thisPointer);
+				GALRORENStroke stroke = (GALRORENStroke) a[i];
+				bMinusa.Remove(stroke);
 
-				if (b.Contains(thisPointer))
+				if (b.Contains(stroke))
 				{
-					aIntersectb.Add(thisPointer);
+					aIntersectb.Add(stroke);
 				}
 			}
 
 			for (int i = 0; i < b.Count; i++)
 			{
-				GALRORENStroke thisPointer = (GALRORENStroke) b[i];
-				aMinusb.Remove(thisPointer);
+				GALRORENStroke stroke = (GALRORENStroke) b[i];
+				aMinusb.Remove(stroke);
 			}
 		}
 

@@ -791,10 +791,10 @@ namespace GALROREN.SketchXML
 			{
 				SavePrompt savePrompt = new SavePrompt();
 
-				DialogResult assignment = savePrompt.ShowDialog(this);
+				DialogResult result = savePrompt.ShowDialog(this);
 
 				// if the user wants to save the changes...
-				if(assignment.Equals(DialogResult.Yes))
+				if(result.Equals(DialogResult.Yes))
 				{
 					if(m_filename != null)
 					{
@@ -805,10 +805,10 @@ namespace GALROREN.SketchXML
 					else
 					{
 						// ...and they haven't opened or saved the file before: setup save dialog
-						DialogResult fileAssignment = saveFileDialog.ShowDialog(this);
+						DialogResult fileResult = saveFileDialog.ShowDialog(this);
 
 						// if the user accepted the file save settings...
-						if(fileAssignment.Equals(DialogResult.OK))
+						if(fileResult.Equals(DialogResult.OK))
 						{
 							// continue with the initialize new sketch after the file is saved
 							return true;
@@ -821,13 +821,13 @@ namespace GALROREN.SketchXML
 					}
 				}
 				// if they don't want to save the changes then...
-				else if(assignment.Equals(DialogResult.No))
+				else if(result.Equals(DialogResult.No))
 				{
 					// continue with the initialize new sketch
 					return true;
 				}
 				// if the user cancels then...
-				else if(assignment.Equals(DialogResult.Cancel))
+				else if(result.Equals(DialogResult.Cancel))
 				{
 					// don't continue
 					return false;
